@@ -1,0 +1,6 @@
+namespace CtBridge.Common.Messages.Transport;
+
+/// <summary>
+/// A pong signal with no payload, apart from BinaryPongMessage.
+/// </summary>
+public record PongMessage() : IWebSocketMessage;
