@@ -116,7 +116,7 @@ namespace cAlgo.Robots
             var messageType = (BinaryMessageType)messageBytes[messageTypeIndex];
             switch (messageType)
             {
-                case BinaryMessageType.IsBlocked:
+                case BinaryMessageType.Blocked:
                     ProcessIsBlockedOnMainThread();
                     break;
             }
