@@ -94,10 +94,11 @@ public class RobotTests {
 	}
 
 	[Fact]
-	public async Task MessagesWithNoOrAnUnknownTypeAreIgnored() {
+	public async Task MessagesThatFailToParseOrHaveNoKnownTypeAreIgnored() {
 		InfoMessage? info = null;
 		await Run(async bridge => {
-			foreach (var message in new[] { "{}", "{\"MessageType\":null}", "{\"MessageType\":\"Unknown\"}" })
+			string[] ignored = ["{}", "{\"MessageType\":null}", "{\"MessageType\":\"Unknown\"}", "hello", "{\"MessageType\":\"Positions\",\"Positions\":5}"];
+			foreach (var message in ignored)
 				await bridge.SendAsync(message);
 			info = await GetInfo(bridge);
 		});

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using cAlgo.API;
 using CtBridge.Common;
 using CtBridge.Common.Messages;
@@ -72,26 +73,32 @@ namespace cAlgo.Robots
 
         protected void Process(string message)
         {
-            var commonMessage = JsonService.Deserialize<CtraderMessage>(message);
-            // Messages that fail to parse or have no type are ignored, and so are types with no
-            // case below.
-            if (commonMessage is not { MessageType: not null })
-                return;
-
-            switch (commonMessage.MessageType)
+            try
             {
-                case "GetInfo":
-                    SendInfo();
-                    break;
+                var commonMessage = JsonService.Deserialize<CtraderMessage>(message);
+                // Messages that fail to parse or have no type are ignored, and so are types with no
+                // case below.
+                if (commonMessage is not { MessageType: not null })
+                    return;
 
-                case "Positions":
-                    var positionsMessage = JsonService.Deserialize<PositionsMessage>(message);
-                    if (positionsMessage?.Positions is not null)
-                    {
-                        ProcessPositionsOnMainThread(positionsMessage.Positions);
-                    }
+                switch (commonMessage.MessageType)
+                {
+                    case "GetInfo":
+                        SendInfo();
+                        break;
 
-                    break;
+                    case "Positions":
+                        var positionsMessage = JsonService.Deserialize<PositionsMessage>(message);
+                        if (positionsMessage?.Positions is not null)
+                        {
+                            ProcessPositionsOnMainThread(positionsMessage.Positions);
+                        }
+
+                        break;
+                }
+            }
+            catch (JsonException)
+            {
             }
         }
 
