@@ -15,7 +15,7 @@ namespace cAlgo.Robots
     public class CtBridgeRobot : RobotBase
     {
         private readonly Settings _settings = new CtBridgeSettings();
-        private InfoMessage _infoMessage = new();
+        private InfoMessage _infoMessage = null!;
         private bool _stopped;
         private TcpClient? _client;
         private NetworkStream _stream = null!;
