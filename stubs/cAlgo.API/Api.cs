@@ -10,7 +10,7 @@ public enum RunningMode { RealTime, SilentBacktesting }
 
 public enum TradeType { Buy, Sell }
 
-public enum AccessRights { None, FullAccess }
+public enum AccessRights { FullAccess }
 
 [AttributeUsage(AttributeTargets.Class)]
 public class RobotAttribute : Attribute {
