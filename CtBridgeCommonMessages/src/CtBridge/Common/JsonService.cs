@@ -9,13 +9,11 @@ public class JsonService {
 		UnicodeRanges.Cyrillic);
 
 	public static string Serialize<T>(T obj) {
-		var json = JsonSerializer.Serialize(obj, new JsonSerializerOptions { Encoder = Encoder, });
-		return json;
+		return JsonSerializer.Serialize(obj, new JsonSerializerOptions { Encoder = Encoder, });
 	}
 
 	public static T? Deserialize<T>(string json) {
-		var newObj = JsonSerializer.Deserialize<T>(json, new JsonSerializerOptions { Encoder = Encoder, });
-		return newObj;
+		return JsonSerializer.Deserialize<T>(json, new JsonSerializerOptions { Encoder = Encoder, });
 	}
 
 	public static JsonEncodedText Escape(string json) {
