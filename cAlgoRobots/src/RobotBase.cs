@@ -144,7 +144,7 @@ namespace cAlgo.Robots
                 var label = ctPosition.Id.ToString();
                 // Units are lots times lot size, so 0.5 lots at a lot size of 100000 gives 50000
                 // units.
-                var units = (double)(ctPosition.Lots * ctPosition.LotSize);
+                var units = ctPosition.Lots * ctPosition.LotSize;
                 var position = ExistingPositions.Find(label);
                 if (position is not null)
                 {
