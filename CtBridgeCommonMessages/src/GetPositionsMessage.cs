@@ -4,5 +4,5 @@ namespace CtBridge.Common.Messages;
 /// Carries no fields; the type string alone asks the peer for positions.
 /// </summary>
 public class GetPositionsMessage : CtraderMessage {
-	public GetPositionsMessage() : base("GetPositions") { }
+	public GetPositionsMessage() : base(TextMessageType.GetPositions) { }
 }

@@ -4,7 +4,7 @@ namespace CtBridge.Common.Messages;
 /// Every property is optional, so absent values deserialize as null.
 /// </summary>
 public class InfoMessage : CtraderMessage {
-	public InfoMessage() : base("Info") { }
+	public InfoMessage() : base(TextMessageType.Info) { }
 	public string? MtAccount { set; get; }
 	public string? CtUsername { set; get; }
 	public string? CtBroker { set; get; }

@@ -6,7 +6,7 @@ public class PositionsMessage : CtraderMessage {
 	/// <summary>
 	/// The sequence is stored as given, so it is enumerated when serialized, not here.
 	/// </summary>
-	public PositionsMessage(IEnumerable<CtPosition> positions) : base("Positions") {
+	public PositionsMessage(IEnumerable<CtPosition> positions) : base(TextMessageType.Positions) {
 		Positions = positions;
 	}
 

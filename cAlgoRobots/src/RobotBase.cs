@@ -83,11 +83,11 @@ namespace cAlgo.Robots
 
                 switch (commonMessage.MessageType)
                 {
-                    case "GetInfo":
+                    case TextMessageType.GetInfo:
                         SendInfo();
                         break;
 
-                    case "Positions":
+                    case TextMessageType.Positions:
                         var positionsMessage = JsonService.Deserialize<PositionsMessage>(message);
                         if (positionsMessage?.Positions is not null)
                         {
