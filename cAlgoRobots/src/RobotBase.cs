@@ -143,7 +143,7 @@ namespace cAlgo.Robots
 
                 var label = ctPosition.Id.ToString();
                 // Units are lots times lot size, so 0.5 lots at a lot size of 100000 gives 50000
-                // units. Rounding drops the floating-point error of a product such as 0.1 * 100000.
+                // units. Rounding drops the floating-point error of a product such as 0.07 * 100000.
                 var units = Math.Round(ctPosition.Lots * ctPosition.LotSize, 6);
                 var position = ExistingPositions.Find(label);
                 if (position is not null)
